@@ -1,0 +1,26 @@
+using System.Windows.Forms;
+using System.Net.Sockets;
+
+namespace UTSW
+{
+	public class Exitform : AbstractExecutor
+	{
+
+		/// <summary>
+		/// Posts CloseForm from the constructor itself, so creating the object is enough and Run is
+		/// never needed.
+		/// </summary>
+		public Exitform(Control form):base(form)
+		{
+			MyDelegateAdd d1=new MyDelegateAdd(((Form1)control).CloseForm);
+			control.BeginInvoke(d1);
+		}
+
+		public delegate void MyDelegateAdd();
+ 
+		public override void Run()
+		{
+		}
+
+	}
+}
