@@ -125,8 +125,8 @@ namespace UTSW
 			string[] revstredit = new string[4096];
 			revstredit = revstr.Split('\\');
 			// Only the first findservernum percent of fields are examined, e.g. 1000 fields with
-			// 30 gives 10 * 30 = 300.
-			int revlen = revstredit.Length / 100 * mFindservernum;
+			// 30 gives 1000 * 30 / 100 = 300.
+			int revlen = revstredit.Length * mFindservernum / 100;
 
 			int m_count = 0;
 			
