@@ -24,7 +24,7 @@ namespace UTSW
 			mPort=port;
 			mHost=host;
 			mThread = new Thread(new ThreadStart(this.Run));
-            mThread.Name = "FindServerThread for " + host.ToString();
+            mThread.Name = "FindServerThread for " + host;
 			mThread.IsBackground=true;
 			mThread.Priority=System.Threading.ThreadPriority.BelowNormal;
 			mThread.Start();
@@ -122,8 +122,7 @@ namespace UTSW
 			{
 				m_socket.Close();
 			}
-			string[] revstredit = new string[4096];
-			revstredit = revstr.Split('\\');
+			string[] revstredit = revstr.Split('\\');
 			// Only the first findservernum percent of fields are examined, e.g. 1000 fields with
 			// 30 gives 1000 * 30 / 100 = 300.
 			int revlen = revstredit.Length * mFindservernum / 100;
@@ -138,14 +137,13 @@ namespace UTSW
 						
 			for(int i = 0;i<revlen;i++)
 			{
-				string[] revip = new String[256];
 				if( revstredit[i].Length > 8 && revstredit[i].CompareTo("ip") != 0 )
 				{
 					try
 					{
 						string onestr;
 						string twostr;
-						revip = revstredit[i].Split(':');
+						string[] revip = revstredit[i].Split(':');
 						onestr = revip[0];
 						twostr = revip[1];
 						// Keeps host:port fields with a four digit port whose host part does not

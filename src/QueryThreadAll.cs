@@ -20,7 +20,6 @@ namespace UTSW
         private Thread mThread;
         private int mListNo;
         private string mHost;
-        private Control mform1;
         private ListViewItem mItem;
 
         /// <summary>
@@ -29,11 +28,9 @@ namespace UTSW
         /// </summary>
         public QueryThreadAll(string hostport, ListViewItem Item, int ListNo, Control form4):base(form4)
         {
-            // This array is replaced by the result of Split and is never used at its own size.
-            string[] strInfo =new string[1024];
             if (hostport.IndexOf(":") > 0)
             {
-                strInfo= hostport.Split(':');
+                string[] strInfo = hostport.Split(':');
                 if (strInfo[1] == "")
                     mPort = 7777;
                 else
@@ -50,7 +47,6 @@ namespace UTSW
             mPort = mPort + 1;
             mListNo = ListNo;
             mItem = Item;
-            mform1 = form4;
             // unknow server inquire
             mThread = new Thread(new ThreadStart(Run));
             mThread.Name = "QueryThread" + ListNo;
@@ -80,7 +76,6 @@ namespace UTSW
             //parameter init
             Socket soket = null;//Define Socket
             EndPoint ep=null ;
-            EndPoint remote = null;
 
             try
             {
@@ -89,9 +84,6 @@ namespace UTSW
                 // resolver that lists IPv6 first makes the send fail.
                 IPAddress ipdefault = hp.AddressList[0];
                 IPEndPoint iep = new IPEndPoint(ipdefault, mPort);
-                //endpoint for remote server 
-                remote = new IPEndPoint(IPAddress.Any, 0);
-                ep = remote;//ep is remote
                 ep = iep;//receive from aim host
                 //define a socket
                 soket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
@@ -213,9 +205,8 @@ namespace UTSW
                 {
                     abstract_info = sbuffer;
                 }
-                string[] strINCO=new string[1024];
                 //split the result.
-                strINCO = abstract_info.Split('\\');
+                string[] strINCO = abstract_info.Split('\\');
                 // The reply has the form \key\value\key\value, so each value is the element after
                 // its key. A key in the last element throws here, and so does a number that will
                 // not parse; both end in the general catch.
