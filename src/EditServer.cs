@@ -21,11 +21,11 @@ namespace UTSW
 			mThread.Start();
 		}
 
-		public delegate void MyDelegateAdd(string n,string o);
+		public delegate void MyDelegateReplace(string n,string o);
 
 		public override void Run()
 		{
-			MyDelegateAdd d1=new MyDelegateAdd(((Form1)control).Replacelist);
+			MyDelegateReplace d1=new MyDelegateReplace(((Form1)control).Replacelist);
 			object[] arr;
 			arr=new object[]{newip,oldip};
 			// Argument order must match Replacelist: new address first, then the one it replaces.

@@ -12,11 +12,11 @@ namespace UTSW
 		/// </summary>
 		public Exitform(Control form):base(form)
 		{
-			MyDelegateAdd d1=new MyDelegateAdd(((Form1)control).CloseForm);
+			MyDelegateClose d1=new MyDelegateClose(((Form1)control).CloseForm);
 			control.BeginInvoke(d1);
 		}
 
-		public delegate void MyDelegateAdd();
+		public delegate void MyDelegateClose();
  
 		public override void Run()
 		{

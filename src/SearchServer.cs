@@ -15,7 +15,7 @@ namespace UTSW
         /// Takes the search text followed by the next and first flags, in the order the constructor
         /// receives them.
         /// </summary>
-        public delegate void MyDelegateAdd(string n, bool o, bool i);
+        public delegate void MyDelegateSearch(string text, bool next, bool first);
         public SearchServer(string srhstr, bool next,bool first,Control form):base(form)
         {
             searchstring = srhstr;
@@ -31,7 +31,7 @@ namespace UTSW
         /// </summary>
         public override void Run()
         {
-            MyDelegateAdd delSearch = new MyDelegateAdd(((Form4)control).Search);
+            MyDelegateSearch delSearch = new MyDelegateSearch(((Form4)control).Search);
             object[] objs = { searchstring, bnext, bfirst };
             control.BeginInvoke(delSearch,objs);
         }
