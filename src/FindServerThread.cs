@@ -41,7 +41,7 @@ namespace UTSW
 
 		public override void Run()
 		{
-			Socket m_socket = null;
+			Socket socket = null;
 			int Time1 = 0;
 			int Time2 = 0;
 			string revstr="";
@@ -56,9 +56,9 @@ namespace UTSW
 				// connect failure.
 				host=Dns.Resolve(mHost).AddressList[0];
 				iep=new IPEndPoint(host,mPort);
-				m_socket=new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
-				m_socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.SendTimeout,1000);
-				m_socket.Connect(iep);
+				socket=new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
+				socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.SendTimeout,1000);
+				socket.Connect(iep);
 				Time1 = System.Environment.TickCount;
 			}
 			catch
@@ -70,19 +70,19 @@ namespace UTSW
 				object[] arr2;
 				arr2=new object[]{0 , s};
 				control.BeginInvoke(d2,arr2);
-				if(m_socket != null)
+				if(socket != null)
 				{
-					m_socket.Close();
+					socket.Close();
 				}
 				return;
 			}
 			try
 			{
-				int aa;
-				aa = -1;
-				m_socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,10000);
+				int received;
+				received = -1;
+				socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,10000);
 				byte[] buf = new byte[4096];
-				aa = m_socket.Receive(buf);
+				received = socket.Receive(buf);
 				// Decodes the whole 4096 byte buffer, not just the bytes received, so trailing
 				// zero bytes become part of the string and the exact comparison below must match
 				// them too.
@@ -90,17 +90,17 @@ namespace UTSW
 				if(revstr2.CompareTo("\\basic\\\\secure\\" + "wookie") == 0)
 				{
 					byte[] k = System.Text.Encoding.Default.GetBytes("\\gamename\\ut\\location\\8\\validate\\0\\final\\\\list\\\\gamename\\ut\\final\\");
-					m_socket.Send(k);
+					socket.Send(k);
 					// Reads until the server closes the connection (Receive returns 0); the
 					// receive timeout turns a stalled server into the timeout message.
 					while(true)
 					{
-						aa = m_socket.Receive(buf);
-						if(aa == 0)
+						received = socket.Receive(buf);
+						if(received == 0)
 						{
 							break;
 						}
-						revstr2 = System.Text.Encoding.Default.GetString(buf, 0, aa);
+						revstr2 = System.Text.Encoding.Default.GetString(buf, 0, received);
 						revstr += revstr2;
 					}
 					Time2 = System.Environment.TickCount;
@@ -118,16 +118,16 @@ namespace UTSW
 			object[] arr6;
 			arr6=new object[]{0 , s};
 			control.BeginInvoke(d6,arr6);
-			if(m_socket != null)
+			if(socket != null)
 			{
-				m_socket.Close();
+				socket.Close();
 			}
 			string[] revstredit = revstr.Split('\\');
 			// Only the first findservernum percent of fields are examined, e.g. 1000 fields with
 			// 30 gives 1000 * 30 / 100 = 300.
 			int revlen = revstredit.Length * mFindservernum / 100;
 
-			int m_count = 0;
+			int count = 0;
 			
 			s = revlen.ToString() + " Servers Found";
 			MyDelegatePanel d5=new MyDelegatePanel(((Form4)control).Message);
@@ -182,11 +182,11 @@ namespace UTSW
 							
 								MyDelegate d=new MyDelegate(((Form4)control).AddRenge);
 								object[] arr;
-								arr=new object[]{myLst,m_count,revlen,m_count};
+								arr=new object[]{myLst,count,revlen,count};
 								control.BeginInvoke(d,arr);
-							m_count++;
+							count++;
 
-							s = m_count.ToString() + " Servers Found";
+							s = count.ToString() + " Servers Found";
 							MyDelegatePanel d2=new MyDelegatePanel(((Form4)control).Message);
 							object[] arr2;
 							arr2=new object[]{0 , s};

@@ -206,31 +206,31 @@ namespace UTSW
                     abstract_info = sbuffer;
                 }
                 //split the result.
-                string[] strINCO = abstract_info.Split('\\');
+                string[] strInfo = abstract_info.Split('\\');
                 // The reply has the form \key\value\key\value, so each value is the element after
                 // its key. A key in the last element throws here, and so does a number that will
                 // not parse; both end in the general catch.
-                for (k = 0; k < strINCO.Length; k++)
+                for (k = 0; k < strInfo.Length; k++)
                 {
-                    if (strINCO[k].CompareTo("numplayers") == 0)
+                    if (strInfo[k].CompareTo("numplayers") == 0)
                     {
-                        playnumber = Convert.ToInt32(strINCO[k + 1]);
+                        playnumber = Convert.ToInt32(strInfo[k + 1]);
                     }
-                    if (strINCO[k].CompareTo("maxplayers") == 0)
+                    if (strInfo[k].CompareTo("maxplayers") == 0)
                     {
-                        playmax = Convert.ToInt32(strINCO[k + 1]);
+                        playmax = Convert.ToInt32(strInfo[k + 1]);
                     }
-                    if (strINCO[k].CompareTo("hostname") == 0)
+                    if (strInfo[k].CompareTo("hostname") == 0)
                     {
-                        servername = strINCO[k + 1];
+                        servername = strInfo[k + 1];
                     }
-                    if (strINCO[k].CompareTo("gametype") == 0)
+                    if (strInfo[k].CompareTo("gametype") == 0)
                     {
-                        gametyperesult = strINCO[k + 1];
+                        gametyperesult = strInfo[k + 1];
                     }
-                    if (strINCO[k].CompareTo("mapname") == 0)
+                    if (strInfo[k].CompareTo("mapname") == 0)
                     {
-                        mapname = strINCO[k + 1];
+                        mapname = strInfo[k + 1];
                     }
                 }
                 //record
