@@ -89,9 +89,11 @@ namespace UTSW
 			mProgress.Value = now;
 			if (item == null && now == max)
 			{
+				// Each query writes into a copy of its row, off the list, as its thread is not the
+				// list's; ChangeRenge then shows the copy's cells on the list's own thread.
 				foreach (ListViewItem row in mList.Items)
 				{
-					new QueryThreadAll(row.SubItems[2].Text, row, row.Index, this);
+					new QueryThreadAll(row.SubItems[2].Text, (ListViewItem)row.Clone(), row.Index, this);
 				}
 			}
 		}
