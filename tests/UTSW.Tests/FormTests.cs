@@ -164,11 +164,14 @@ namespace UTSW.Tests
 			Assert.True(find.IsAlive);
 			form4.mStop.PerformClick();
 			// The find's catch shows its error box at once, well before its 10 s receive timeout,
-			// and the thread ends when the box is closed.
+			// and the thread ends when the box is closed. The box runs on the find's thread, so this
+			// thread waits without drawing its own windows: under Mono two threads that draw text at
+			// once can crash the process.
 			Func<Form> box = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "エラー");
-			Pump(() => box() != null, 300);
+			Assert.True(SpinWait.SpinUntil(() => box() != null, 3000));
 			box().BeginInvoke(new MethodInvoker(box().Close));
-			Pump(() => !find.IsAlive);
+			Assert.True(SpinWait.SpinUntil(() => !find.IsAlive, 10000));
+			silent.Stop();
 		}
 	}
 }
