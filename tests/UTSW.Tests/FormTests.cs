@@ -15,11 +15,11 @@ namespace UTSW.Tests
 	public class FormTests
 	{
 		/// <summary>
-		/// Runs the posted calls of this thread's windows until done holds, for tries * 10 ms at most.
+		/// Runs the posted calls of this thread's windows until done holds, for 10 s at most.
 		/// </summary>
-		static void Pump(Func<bool> done, int tries = 1000)
+		static void Pump(Func<bool> done)
 		{
-			for (int i = 0; i < tries && !done(); i++)
+			for (int i = 0; i < 1000 && !done(); i++)
 			{
 				Application.DoEvents();
 				Thread.Sleep(10);
