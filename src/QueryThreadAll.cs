@@ -198,7 +198,7 @@ namespace UTSW
                     MyDelegateResError delfresh = new MyDelegateResError(((Form4)control).ChangeRenge);
                     object[] objs = { mItem, mListNo };
                     control.BeginInvoke(delfresh, objs);
-                    // This path returns without closing the socket.
+                    soket.Close();
                     return;
                 }
                 else
@@ -246,9 +246,11 @@ namespace UTSW
                 MyDelegate delfresh1 = new MyDelegate(((Form4)control).ChangeRenge);
                 object[] objs1 = { mItem, mListNo };
                 control.BeginInvoke(delfresh1, objs1);
+                soket.Close();
             }
             catch (Exception ex)
             {
+                soket.Close();
                 try
                 {
                     mItem.SubItems[0].Text = "Can not scan";

@@ -60,10 +60,11 @@ namespace UTSW.Stubs
 
 	/// <summary>
 	/// Game server stand-in: a UDP socket on host and query port that answers each \info\
-	/// datagram with reply.
+	/// datagram with reply, and keeps the address that asked last.
 	/// </summary>
 	public class GameServer
 	{
+		public IPEndPoint LastAsker;
 		private UdpClient mSocket;
 		private byte[] mReply;
 
@@ -83,6 +84,7 @@ namespace UTSW.Stubs
 				IPEndPoint from = null;
 				if (Encoding.Default.GetString(mSocket.Receive(ref from)) == "\\info\\")
 				{
+					LastAsker = from;
 					mSocket.Send(mReply, mReply.Length, from);
 				}
 			}

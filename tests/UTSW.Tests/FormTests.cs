@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -41,6 +42,15 @@ namespace UTSW.Tests
 			form1.mPort = masterPort;
 			form1.mFindServers.PerformClick();
 			return Application.OpenForms.OfType<Form4>().Last();
+		}
+
+		/// <summary>
+		/// True once no UDP socket of this machine is bound to the port that last asked server, that
+		/// is, once the asker has closed its socket.
+		/// </summary>
+		static bool Released(GameServer server)
+		{
+			return !File.ReadAllText("/proc/net/udp").Contains(":" + server.LastAsker.Port.ToString("X4") + " 00000000:0000");
 		}
 
 		static ListViewItem Row(string name, string address)
@@ -117,9 +127,10 @@ namespace UTSW.Tests
 		[Fact]
 		public void QueryFillsEachRowFromItsServersReply()
 		{
-			new GameServer("127.0.0.1", 7722, "\\hostname\\Stand-in Arena\\gametype\\CTFGame\\mapname\\CTF-Face\\numplayers\\3\\maxplayers\\16\\final\\");
-			new GameServer("127.0.0.1", 7726, "\\hostname\\Not a query port\\final\\");
-			Form4 form4 = Find(7721, "127.0.0.1:7722", "127.0.0.1:7724", "127.0.0.1:7726", "no.such.host.invalid:7728");
+			GameServer arena = new GameServer("127.0.0.1", 7722, "\\hostname\\Stand-in Arena\\gametype\\CTFGame\\mapname\\CTF-Face\\numplayers\\3\\maxplayers\\16\\final\\");
+			GameServer notQuery = new GameServer("127.0.0.1", 7726, "\\hostname\\Not a query port\\final\\");
+			GameServer badCount = new GameServer("127.0.0.1", 7730, "\\hostname\\Bad count\\gametype\\CTFGame\\numplayers\\many\\final\\");
+			Form4 form4 = Find(7721, "127.0.0.1:7722", "127.0.0.1:7724", "127.0.0.1:7726", "no.such.host.invalid:7728", "127.0.0.1:7730");
 			ListViewItem[] rows = form4.mList.Items.Cast<ListViewItem>().ToArray();
 			Pump(() => rows.All(row => row.Text != "Non-scan"));
 			Assert.Equal(new string[] { "Stand-in Arena", "3/16", "127.0.0.1:7721", "CTFGame", "CTF-Face" },
@@ -128,6 +139,10 @@ namespace UTSW.Tests
 			Assert.Equal("Time out", rows[1].Text);
 			Assert.Equal("Not query port", rows[2].Text);
 			Assert.Equal("Address Miss!!", rows[3].Text);
+			Assert.Equal("Can not scan", rows[4].Text);
+			// The answered queries ended seconds before the silent server's row timed out, and each
+			// closed its socket whatever the reply.
+			Assert.True(new GameServer[] { arena, notQuery, badCount }.All(Released));
 		}
 
 		[Fact]
