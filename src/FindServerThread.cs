@@ -109,6 +109,7 @@ namespace UTSW
 			catch
 			{
 				System.Windows.Forms.MessageBox.Show( "接続がタイムアウトしました。", "エラー" );
+				socket.Close();
 				return;
 			}
 			// Stays 0 minus Time1 when the greeting did not match, since Time2 is then never set.

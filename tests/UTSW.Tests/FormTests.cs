@@ -174,6 +174,7 @@ namespace UTSW.Tests
 			silent.Start();
 			Form4 form4 = ShowForm4(((IPEndPoint)silent.LocalEndpoint).Port);
 			form4.mFind.PerformClick();
+			Socket peer = silent.AcceptSocket();
 			Thread find = (Thread)typeof(FindServerThread).GetField("mThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form4.mFindThread);
 			Thread.Sleep(500);
 			Assert.True(find.IsAlive);
@@ -186,6 +187,9 @@ namespace UTSW.Tests
 			Assert.True(SpinWait.SpinUntil(() => box() != null, 3000));
 			box().BeginInvoke(new MethodInvoker(box().Close));
 			Assert.True(SpinWait.SpinUntil(() => !find.IsAlive, 10000));
+			// The find closes its connection as it ends.
+			peer.ReceiveTimeout = 3000;
+			Assert.Equal(0, peer.Receive(new byte[1]));
 			silent.Stop();
 		}
 	}
